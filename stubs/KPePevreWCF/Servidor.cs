@@ -48,13 +48,11 @@ namespace KPePevreWCF
             }
         }
 
+        // Callers hold the lock on g_filas
         private static List<object> Filas(string ProviderName)
         {
-            lock (g_filas)
-            {
-                if (!g_filas.ContainsKey(ProviderName)) g_filas[ProviderName] = new List<object>();
-                return g_filas[ProviderName];
-            }
+            if (!g_filas.ContainsKey(ProviderName)) g_filas[ProviderName] = new List<object>();
+            return g_filas[ProviderName];
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
