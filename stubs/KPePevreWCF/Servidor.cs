@@ -25,7 +25,7 @@ namespace KPePevreWCF
             g_usuario = usuario;
             g_clave = clave;
             var host = new ServiceHost(typeof(Servidor));
-            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IPevreServiceContract), new NetTcpBinding(SecurityMode.None),
+            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IPevreServiceContract), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + puerto + "/" + typeof(IPevreServiceContract).Name).Contract);
             host.Open();
             return host;

@@ -57,6 +57,9 @@ namespace KPePevreBD.Tests
             Assert.Equal(new object[] { "ana" }, datos);
             Assert.Equal(1, Nuevo().ProgramLogin(new object[] { "ana", "mala" }, out datos, out error));
             Assert.Equal("Usuario o clave incorrectos", error);
+            host.Close();
+            Assert.Equal(1, kpevre.ProgramLogin(new object[] { "ana", "secreto" }, out datos, out error));
+            Assert.NotEmpty(error);
         }
 
         [Fact]
@@ -151,13 +154,17 @@ namespace KPePevreBD.Tests
             Reinicia("secreto");
             object datos, dueno = "", parametros = DBNull.Value;
             string error;
-            int leidas;
+            int leidas, errores;
+            var ex = Assert.Throws<COMException>(() => kpevre.EjecutarSQL(new object[] { "s" }, out datos, out error));
+            Assert.Contains("El tiempo de inactividad", ex.Message);
             Assert.Equal(0, kpevre.EjecutarSQL(new object[] { "s" }, out datos, out error));
+            Reinicia("secreto");
+            Assert.Throws<COMException>(() => kpevre.AS_ApplyUpdates("pReinicio", "d1", 0, out errores, ref dueno));
             Reinicia("secreto");
             kpevre.AS_GetRecords("pReinicio", -1, out leidas, 0, "", ref parametros, ref dueno);
             Assert.Equal(0, leidas);
             Reinicia("secreto");
-            var ex = Assert.Throws<COMException>(() => kpevre.Generic(new object[0], out datos));
+            ex = Assert.Throws<COMException>(() => kpevre.Generic(new object[0], out datos));
             Assert.Contains("El tiempo de inactividad", ex.Message);
         }
 

@@ -44,31 +44,15 @@ namespace KPePevreBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                ReturnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ReturnValue == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return ReturnValue;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                ReturnValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ReturnValue == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return ReturnValue;
-                }
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -264,13 +248,13 @@ namespace KPePevreBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -449,23 +433,15 @@ namespace KPePevreBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                var arrResultado = (object[])pDataIN;
-                object[] arrMarcador;
-                var respuesta = com.EjecutarSQL(arrResultado, out arrMarcador, out pStError);
-                pDataOUT = arrMarcador;
-                return respuesta;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException ex)
             {
                 InicializaServer();
-                var arrResultado = (object[])pDataIN;
-                object[] arrMarcador;
-                var respuesta = com.EjecutarSQL(arrResultado, out arrMarcador, out pStError);
-                pDataOUT = arrMarcador;
-                return respuesta;
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {
