@@ -11,7 +11,7 @@ using KPePevreBD.ServiceReference;
 namespace KPePevreWCF
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
-    public class Servidor : IPevreServiceContract
+    public class Servidor : IKPePevreWCF
     {
         private static string g_usuario;
         private static string g_clave;
@@ -25,8 +25,8 @@ namespace KPePevreWCF
             g_usuario = usuario;
             g_clave = clave;
             var host = new ServiceHost(typeof(Servidor));
-            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IPevreServiceContract), new NetTcpBinding(SecurityMode.Transport),
-                "net.tcp://localhost:" + puerto + "/" + typeof(IPevreServiceContract).Name).Contract);
+            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IKPePevreWCF), new NetTcpBinding(SecurityMode.Transport),
+                "net.tcp://localhost:" + puerto + "/" + typeof(IKPePevreWCF).Name).Contract);
             host.Open();
             return host;
         }

@@ -12,7 +12,7 @@ namespace KPePevreBD
     [ProgId("KPePevreBD.KPePevre")]
     public class KPePevre: IKPePevre, Midas.IAppServer, IDisposable
     {
-        private IPevreServiceContract com;
+        private IKPePevreWCF com;
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
@@ -462,7 +462,7 @@ namespace KPePevreBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            com = new ServiceWrapper<IPevreServiceContract>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKPePevreWCF>(valueA, valueB).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)

@@ -6,7 +6,7 @@ namespace KPePevreBD.ServiceReference
 {
     [GeneratedCode("System.ServiceModel", "4.0.0.0")]
     [ServiceContract(Namespace = "http://kactus", ConfigurationName = "ServiceReference.IKPePevreWCF", SessionMode = SessionMode.Required)]
-    public interface IPevreServiceContract
+    public interface IKPePevreWCF
     {
         [OperationContract(Action = "http://kactus/IKPePevreWCF/AS_ApplyUpdates", ReplyAction = "http://kactus/IKPePevreWCF/AS_ApplyUpdatesResponse")]
         [ServiceKnownType(typeof(object[]))]
