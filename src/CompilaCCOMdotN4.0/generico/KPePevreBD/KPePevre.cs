@@ -345,10 +345,10 @@ namespace KPePevreBD
         {
             try
             {
-                var arrResultado = (object[]) pArrPrograma;
-                object[] arrMarcador;
-                com.BuscarPathProgramaArreglo(arrResultado, pStParams, pStTipUsua, pStCodUsua, out arrMarcador);
-                pDataOUT = arrMarcador;
+                var arrParam = (object[]) pArrPrograma;
+                object[] arrResultado;
+                com.BuscarPathProgramaArreglo(arrParam, pStParams, pStTipUsua, pStCodUsua, out arrResultado);
+                pDataOUT = arrResultado;
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -372,9 +372,8 @@ namespace KPePevreBD
         {
             try
             {
-                var arrResultado = (object[]) pDataIN;
-                var respuesta = com.GenerarRMT(arrResultado);
-                return respuesta;
+                var arrParam = (object[]) pDataIN;
+                return com.GenerarRMT(arrParam);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -398,8 +397,8 @@ namespace KPePevreBD
         {
             try
             {
-                var arrResultado = (object[]) pDataIN;
-                com.AsignaEmpresa(arrResultado);
+                var arrParam = (object[]) pDataIN;
+                com.AsignaEmpresa(arrParam);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -423,10 +422,10 @@ namespace KPePevreBD
         {
             try
             {
-                var arrResultado = (object[]) pDataIN;
-                object[] arrMarcador;
-                var respuesta = com.EjecutarSQL(arrResultado, out arrMarcador, out pStError);
-                pDataOUT = arrMarcador;
+                var arrParam = (object[]) pDataIN;
+                object[] arrResultado;
+                var respuesta = com.EjecutarSQL(arrParam, out arrResultado, out pStError);
+                pDataOUT = arrResultado;
                 return respuesta;
             }
             catch (System.ServiceModel.FaultException ex)
