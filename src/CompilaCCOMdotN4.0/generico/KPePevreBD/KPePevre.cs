@@ -64,7 +64,7 @@ namespace KPePevreBD
         {
             if (CommandText == null) CommandText = "";
             if (Params is DBNull) Params = "";
-            var Parametro = Params is Object[] && !(Params is DBNull)
+            var Parametro = Params is Object[]
                 ? (object[]) Params
                 : new Object[] {Params};
 
